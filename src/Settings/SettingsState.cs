@@ -1,0 +1,36 @@
+/*
+ * A tree of settings: named ints and named child states. Asking for a child that is not there yet
+ * adds an empty one, and isDirty marks changes the player has not applied.
+ */
+using System.Collections.Generic;
+
+namespace Galnefen
+{
+  public class SettingsState
+  {
+    readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+    public bool isDirty { get; set; }
+
+    public T GetObject<T>(string key) where T : new()
+    {
+      if (!values.TryGetValue(key, out var value))
+      {
+        value = new T();
+        values[key] = value;
+      }
+
+      return (T)value;
+    }
+
+    public int GetInt(string key)
+    {
+      return values.TryGetValue(key, out var value) ? (int)value : 0;
+    }
+
+    public void SetInt(string key, int value)
+    {
+      values[key] = value;
+    }
+  }
+}
