@@ -36,6 +36,8 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => PlayerLoop.QueueDestroy(obj);
 
+        public static T FindObjectOfType<T>() where T : Behaviour => PlayerLoop.behaviours.OfType<T>().FirstOrDefault(b => b.isActiveAndEnabled);
+
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;

@@ -1,0 +1,219 @@
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using Galnefen;
+using Galnefen.AssetManagement;
+using Galnefen.GameDesign.Resources;
+using TMPro;
+using UnityEngine;
+using UnityEngine.AddressableAssets;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class JobTests
+{
+    readonly Keyboard keyboard;
+    readonly List<string> errors = new List<string>();
+
+    public JobTests()
+    {
+        PlayerLoop.Reset();
+        Addressables.catalog.Clear();
+        Application.logMessageReceived += (c, s, t) => { if (t == LogType.Exception || t == LogType.Error) errors.Add(c); };
+        keyboard = InputSystem.AddDevice<Keyboard>();
+        InputSystem.AddDevice<Mouse>();
+        var host = new GameObject("Input");
+        host.SetActive(false);
+        var asset = new InputActionAsset();
+        var ui = asset.AddActionMap("UI");
+        ui.AddAction("Submit", InputActionType.Button, "<Keyboard>/enter");
+        ui.AddAction("Cancel", InputActionType.Button, "<Keyboard>/escape");
+        ui.AddAction("Menu", InputActionType.Button, "<Keyboard>/m");
+        ui.AddAction("Navigate").AddCompositeBinding("2DVector").With("Up", "<Keyboard>/upArrow").With("Down", "<Keyboard>/downArrow")
+            .With("Left", "<Keyboard>/leftArrow").With("Right", "<Keyboard>/rightArrow");
+        ui.AddAction("Click", InputActionType.Button, "<Mouse>/leftButton");
+        ui.AddAction("RightClick", InputActionType.Button, "<Mouse>/rightButton");
+        ui.AddAction("Drag", InputActionType.Button, "<Mouse>/leftButton");
+        var player = host.AddComponent<PlayerInput>();
+        player.actions = asset;
+        player.defaultActionMap = "UI";
+        var input = host.AddComponent<GalnefenInput>();
+        input.logDebug = false;
+        input.navigationSchemes = new[] { new GalnefenInput.NavigationScheme { name = "Default", confirm = "Submit", cancel = "Cancel", navigateAxis = "Navigate" } };
+        host.SetActive(true);
+        new GameObject("EventSystem", typeof(EventSystem));
+    }
+
+    void Tap(string key)
+    {
+        InputSystem.Press(keyboard[key]);
+        PlayerLoop.Step();
+        InputSystem.Release(keyboard[key]);
+        PlayerLoop.Step();
+        PlayerLoop.Step();
+    }
+
+    static T Inactive<T>(string name, out GameObject go) where T : Component
+    {
+        go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        return go.AddComponent<T>();
+    }
+
+    static ToggleButton Button(string name, ToggleButtonGroup group, float y)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        go.transform.SetParent(group.transform);
+        go.transform.position = new Vector3(0, y, 0);
+        var button = go.AddComponent<ToggleButton>();
+        button.behavior = ToggleButton.Behavior.Button;
+        button.group = group;
+        new GameObject("Label", typeof(RectTransform)).transform.SetParent(go.transform);
+        go.transform.GetChild(0).gameObject.AddComponent<TMP_Text>();
+        go.SetActive(true);
+        return button;
+    }
+
+    static ToggleButtonGroup Group(string name, Transform parent)
+    {
+        var go = new GameObject(name, typeof(RectTransform));
+        go.SetActive(false);
+        if (parent != null) go.transform.SetParent(parent);
+        var group = go.AddComponent<ToggleButtonGroup>();
+        group.axis = ToggleButtonGroup.Axis.Vertical;
+        group.allowSwitchOff = true;
+        group.groupNavigation = new ToggleButtonGroupNavigation();
+        go.SetActive(true);
+        return group;
+    }
+
+
+    AlertMenuController BuildAlert()
+    {
+        var view = Inactive<AlertMenuView>("Alert", out var go);
+        go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
+        view.buttonGroup = Group("Buttons", go.transform);
+        var prefab = new GameObject("ButtonPrefab", typeof(RectTransform));
+        prefab.SetActive(false);
+        var template = prefab.AddComponent<ToggleButton>();
+        template.behavior = ToggleButton.Behavior.Button;
+        template.group = view.buttonGroup;
+        new GameObject("Label", typeof(RectTransform), typeof(TMP_Text)).transform.SetParent(prefab.transform);
+        view.buttonPool = new GameObject("Pool", typeof(RectTransform)).AddComponent<PrefabPool>();
+        view.buttonPool.transform.SetParent(view.buttonGroup.transform);
+        view.buttonPool.prefab = prefab;
+        view.headerField = new GameObject("H").AddComponent<TMP_Text>();
+        view.contentField = new GameObject("C").AddComponent<TMP_Text>();
+        view.timerField = new GameObject("T").AddComponent<TMP_Text>();
+        var controller = go.AddComponent<AlertMenuController>();
+        controller.view = view;
+        go.SetActive(true);
+        return controller;
+    }
+
+
+    [Fact]
+    public void TimedConfirmAnswersNoWhenTheTimerRunsOut()
+    {
+        var alert = BuildAlert();
+        var answer = alert.PromptConfirmTimer("Keep?", "Keep these settings?", 1);
+        PlayerLoop.Run(200);
+        Assert.True(answer.IsCompleted);
+        Assert.False(answer.Result);
+    }
+
+    [Fact]
+    public void PauseResolvesAsResumedOnTheMenuKeyAndRestoresTime()
+    {
+        var view = Inactive<PauseMenuView>("Pause", out var go);
+        go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
+        view.buttonGroup = Group("Buttons", go.transform);
+        view.resumeButton = Button("Resume", view.buttonGroup, 30);
+        view.settingsButton = Button("Settings", view.buttonGroup, 20);
+        view.menuButton = Button("Menu", view.buttonGroup, 10);
+        view.quitButton = Button("Quit", view.buttonGroup, 0);
+        var pause = go.AddComponent<PauseMenuController>();
+        pause.view = view;
+        go.SetActive(true);
+
+        var result = pause.ResolvePause();
+        Assert.Equal(0f, Time.timeScale);
+        PlayerLoop.Run(30);
+        Tap("m");
+        PlayerLoop.Run(30);
+        Assert.Equal(UnpauseType.Resumed, result.Result.type);
+        Assert.Equal(1f, Time.timeScale);
+        Assert.False(PauseMenuController.isActive);
+    }
+
+    [Fact]
+    public void AssetManagerSharesOneLoadAndReportsMissingAddresses()
+    {
+        var texture = new ScriptableObject { name = "Logo" };
+        Addressables.catalog["logo"] = texture;
+        var assets = new GroupedAssetManager();
+        var first = assets.Load<ScriptableObject>("logo", AssetGroup.Menu);
+        var second = assets.Load<ScriptableObject>("logo", AssetGroup.Level);
+        var missing = assets.Load<ScriptableObject>("nothing");
+        Assert.True(assets.IsLoading("logo"));
+        PlayerLoop.Step();
+        Assert.Same(first, second);
+        Assert.Same(texture, first.Result);
+        Assert.IsType<AssetManager.AssetLoadException>(missing.Exception.InnerException);
+        Assert.Equal(0, assets.Unload(AssetGroup.Menu));
+        Assert.Equal(1, assets.Unload(AssetGroup.Level));
+        Assert.False(assets.IsLoaded("logo"));
+    }
+
+    [Fact]
+    public void ResourceViewsFollowTheResource()
+    {
+        var label = Inactive<ResourceLabelView>("Label", out var labelGo);
+        label.label = labelGo.AddComponent<TMP_Text>();
+        labelGo.SetActive(true);
+        var resource = new Resource(3, 10);
+        label.SetResource(resource);
+        Assert.Equal("3/10", label.label.text);
+        var record = resource.Add(20);
+        Assert.Equal("10/10", label.label.text);
+        Assert.True(record.didPushMax);
+        Assert.True(record.didBecomeMax);
+    }
+
+    [Fact]
+    public void CanvasBlocksPointersOnlyOverItsGraphics()
+    {
+        var canvas = Inactive<GalnefenCanvas>("Canvas", out var go);
+        var panel = new GameObject("Panel", typeof(RectTransform));
+        panel.transform.SetParent(go.transform);
+        panel.transform.position = new Vector3(100, 100, 0);
+        ((RectTransform)panel.transform).sizeDelta = new Vector2(50, 50);
+        panel.AddComponent<UnityEngine.UI.Image>();
+        go.SetActive(true);
+        Assert.True(GalnefenCanvas.RaycastScreenPos(new Vector2(110, 90)));
+        Assert.False(GalnefenCanvas.RaycastScreenPos(new Vector2(300, 300)));
+        Screen.SetResolution(1280, 720, true);
+        GalnefenCanvas.scaleFactor = 2;
+        Assert.Equal(2 * 0.625f, canvas.canvasScaler.scaleFactor, 3);
+        GalnefenCanvas.scaleFactor = 1;
+    }
+
+
+    static ErrorDisplayView ErrorView(GameObject parent, string name)
+    {
+        var go = new GameObject(name);
+        go.transform.SetParent(parent.transform);
+        var view = go.AddComponent<ErrorDisplayView>();
+        view.buttonGroup = Group("Buttons", go.transform);
+        view.emailButton = Button("Email", view.buttonGroup, 2);
+        view.copyButton = Button("Copy", view.buttonGroup, 1);
+        view.quitButton = Button("Quit", view.buttonGroup, 0);
+        view.scrollRect = new GameObject("Scroll").AddComponent<UnityEngine.UI.ScrollRect>();
+        view.errorField = new GameObject("E").AddComponent<TMP_Text>();
+        view.stackField = new GameObject("S").AddComponent<TMP_Text>();
+        return view;
+    }
+}
