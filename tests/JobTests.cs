@@ -49,7 +49,7 @@ public class JobTests
     void Tap(string key)
     {
         InputSystem.Press(keyboard[key]);
-        PlayerLoop.Step();
+        PlayerLoop.Run(2);
         InputSystem.Release(keyboard[key]);
         PlayerLoop.Step();
         PlayerLoop.Step();
@@ -123,6 +123,41 @@ public class JobTests
         PlayerLoop.Run(200);
         Assert.True(answer.IsCompleted);
         Assert.False(answer.Result);
+    }
+
+    [Fact]
+    public void ConfirmAnswersYesWhenTheSecondButtonIsChosen()
+    {
+        var alert = BuildAlert();
+        var answer = alert.PromptConfirm("Quit?", "Really quit?");
+        PlayerLoop.Run(30);
+        Tap("downArrow");
+        Tap("downArrow");
+        Tap("enter");
+        PlayerLoop.Run(30);
+        Assert.True(answer.IsCompleted);
+        Assert.True(answer.Result);
+        Assert.False(AlertMenuController.isActive);
+    }
+
+    [Fact]
+    public void GroupNavigationWrapsAndHandsFocusToTheNeighbour()
+    {
+        var top = Group("Top", null);
+        var a = Button("A", top, 30);
+        var b = Button("B", top, 20);
+        var side = Group("Side", null);
+        var c = Button("C", side, 30);
+        top.groupNavigation.selectOnRight = side;
+        top.autoFocus = true;
+        PlayerLoop.Run(5);
+        Tap("downArrow");
+        Assert.Same(b, top.selectedToggle);
+        Tap("downArrow");
+        Assert.Same(a, top.selectedToggle);
+        Tap("rightArrow");
+        Assert.False(top.isFocused);
+        Assert.Same(c, side.selectedToggle);
     }
 
     [Fact]
