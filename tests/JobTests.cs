@@ -237,6 +237,29 @@ public class JobTests
     }
 
 
+    [Fact]
+    public void LoggedExceptionBringsUpTheErrorDisplayAndFreezesTheGame()
+    {
+        var assets = new GameObject("Assets");
+        assets.SetActive(false);
+        var prefab = new GameObject("ErrorDisplay");
+        prefab.transform.SetParent(assets.transform);
+        var display = prefab.AddComponent<ErrorDisplayController>();
+        display.landscapeView = ErrorView(prefab, "Landscape");
+        display.portraitView = ErrorView(prefab, "Portrait");
+        Addressables.catalog["error"] = prefab;
+        var toolbox = new GameObject("Toolbox").AddComponent<GalnefenToolbox>();
+        toolbox.errorMenu = new AssetReferenceErrorMenu("error");
+
+        Debug.LogException(new System.InvalidOperationException("boom"));
+        PlayerLoop.Run(5);
+        var shown = Object.FindObjectOfType<ErrorDisplayView>();
+        Assert.Equal(0f, Time.timeScale);
+        Assert.Equal("Landscape", shown.name.Replace("(Clone)", ""));
+        Assert.Contains("boom", shown.stackField.text);
+        Assert.Contains("---STACK TRACE---", shown.stackField.text);
+    }
+
     static ErrorDisplayView ErrorView(GameObject parent, string name)
     {
         var go = new GameObject(name);
