@@ -185,6 +185,32 @@ public class JobTests
     }
 
     [Fact]
+    public void MainMenuNewGameLoadsTheStartScene()
+    {
+        var view = Inactive<MainMenuView>("MainMenu", out var go);
+        go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
+        view.versionField = new GameObject("Version").AddComponent<TMP_Text>();
+        view.buttonGroup = Group("Buttons", go.transform);
+        var names = new[] { "Continue", "NewGame", "Load", "Settings", "Quit", "Twitter", "Discord" };
+        var buttons = new ToggleButton[names.Length];
+        for (var i = 0; i < names.Length; i++) buttons[i] = Button(names[i], view.buttonGroup, 100 - i * 10);
+        (view.continueButton, view.newGameButton, view.loadButton, view.settingsButton) = (buttons[0], buttons[1], buttons[2], buttons[3]);
+        (view.quitButton, view.twitterButton, view.discordButton) = (buttons[4], buttons[5], buttons[6]);
+        var menu = go.AddComponent<MainMenuController>();
+        menu.view = view;
+        menu.startSceneName = "Level1";
+        go.SetActive(true);
+
+        PlayerLoop.Run(30);
+        Assert.True(view.isOpen);
+        Tap("enter");
+        Tap("downArrow");
+        Tap("enter");
+        PlayerLoop.Step();
+        Assert.Equal("Level1", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
     public void AssetManagerSharesOneLoadAndReportsMissingAddresses()
     {
         var texture = new ScriptableObject { name = "Logo" };
