@@ -211,6 +211,61 @@ public class JobTests
     }
 
     [Fact]
+    public void SettingsResolutionPickWritesTheGraphicsStateAndCancelEndsTheMenu()
+    {
+        var view = Inactive<OpenCloseView>("Settings", out var go);
+        go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
+        var page = Inactive<GraphicsCategoryView>("Graphics", out var pageGo);
+        pageGo.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
+        pageGo.transform.SetParent(go.transform);
+        page.categoryKey = "graphics";
+        page.activateOnOpen = true;
+        page.headerToggle = Button("Tab", Group("Tabs", go.transform), 0);
+        page.optionGroup = Group("Options", pageGo.transform);
+        page.displayModeOption = new GameObject("DisplayMode").AddComponent<SettingsOptionView>();
+        page.resolutionOption = new GameObject("Resolution").AddComponent<SettingsOptionView>();
+        var dropdownGo = new GameObject("Dropdown", typeof(RectTransform));
+        dropdownGo.SetActive(false);
+        dropdownGo.transform.SetParent(page.optionGroup.transform);
+        var dropdown = page.resolutionDropdown = dropdownGo.AddComponent<DropdownToggleButton>();
+        dropdown.behavior = ToggleButton.Behavior.Button;
+        dropdown.group = page.optionGroup;
+        dropdown.label = dropdownGo.AddComponent<TMP_Text>();
+        dropdown.choiceGroup = Group("Choices", go.transform);
+        dropdown.choicePool = new GameObject("Pool", typeof(RectTransform), typeof(VoLayoutGroup)).AddComponent<PrefabPool>();
+        dropdown.choicePool.transform.SetParent(dropdown.choiceGroup.transform);
+        var prefab = new GameObject("Choice", typeof(RectTransform));
+        prefab.SetActive(false);
+        ((RectTransform)prefab.transform).sizeDelta = new Vector2(100, 20);
+        var template = prefab.AddComponent<ToggleButton>();
+        template.behavior = ToggleButton.Behavior.Button;
+        template.group = dropdown.choiceGroup;
+        new GameObject("Label", typeof(RectTransform), typeof(TMP_Text)).transform.SetParent(prefab.transform);
+        dropdown.choicePool.prefab = prefab;
+        dropdownGo.SetActive(true);
+        var settings = go.AddComponent<SettingsMenuController>();
+        settings.view = view;
+        settings.categories = new SettingsCategoryView[] { page };
+        go.SetActive(true);
+
+        var done = settings.Resolve();
+        PlayerLoop.Run(30);
+        Assert.Same(page, settings.openCategory);
+        Assert.Equal("2560 x 1440 (16:9)", dropdown.label.text);
+        Tap("enter");
+        Tap("enter");
+        Tap("downArrow");
+        Tap("enter");
+        var graphics = settings.settingsState.GetObject<SettingsState>("graphics");
+        Assert.Equal(1920, graphics.GetInt("resolutionX"));
+        Assert.True(graphics.isDirty);
+        Tap("escape");
+        PlayerLoop.Run(30);
+        Assert.True(done.IsCompleted);
+        Assert.False(view.isOpen);
+    }
+
+    [Fact]
     public void AssetManagerSharesOneLoadAndReportsMissingAddresses()
     {
         var texture = new ScriptableObject { name = "Logo" };
