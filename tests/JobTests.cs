@@ -266,6 +266,32 @@ public class JobTests
     }
 
     [Fact]
+    public void VideoPlaysTheFirstClipTheScreenFitsAndCompletesAtItsEnd()
+    {
+        var video = Inactive<GalnefenVideo>("Video", out var go);
+        video.camera = go.AddComponent<Camera>();
+        video.videoPlayer = go.AddComponent<UnityEngine.Video.VideoPlayer>();
+        var wide = new UnityEngine.Video.VideoClip { length = 1 };
+        var normal = new UnityEngine.Video.VideoClip { length = 0.5 };
+        video.videos = new List<GalnefenVideoData>
+        {
+            new GalnefenVideoData { landscapeClip = wide, aspectRatio = 2f, resolutionSizeMin = 1280 },
+            new GalnefenVideoData { landscapeClip = normal, aspectRatio = 1.7f, resolutionSizeMin = 1280 },
+        };
+        var completions = 0;
+        video.onComplete += () => completions++;
+        video.playOnEnable = true;
+        go.SetActive(true);
+        PlayerLoop.Run(5);
+        Assert.Same(normal, video.videoPlayer.clip);
+        Assert.True(video.videoPlayer.isPlaying);
+        PlayerLoop.Run(40);
+        Assert.True(video.isComplete);
+        Assert.Equal(1, completions);
+        Assert.False(video.videoPlayer.isPlaying);
+    }
+
+    [Fact]
     public void AssetManagerSharesOneLoadAndReportsMissingAddresses()
     {
         var texture = new ScriptableObject { name = "Logo" };
