@@ -292,6 +292,29 @@ public class JobTests
     }
 
     [Fact]
+    public void HeldDirectionRepeatsAndADisableRequestHidesPresses()
+    {
+        var input = GalnefenInput.I;
+        PlayerLoop.Step();
+        InputSystem.Press(keyboard["downArrow"]);
+        var repeats = 0;
+        for (var i = 0; i < 120; i++)
+        {
+            PlayerLoop.Step();
+            if (input.IsDownButtonRepeating()) repeats++;
+        }
+        InputSystem.Release(keyboard["downArrow"]);
+        Assert.InRange(repeats, 3, 119);
+
+        input.AddDisableRequest();
+        InputSystem.Press(keyboard["enter"]);
+        PlayerLoop.Step();
+        Assert.False(input.IsConfirmButtonDown());
+        Assert.True(input.IsConfirmButtonDown(ignoreDisabled: true));
+        input.RemoveDisableRequest();
+    }
+
+    [Fact]
     public void AssetManagerSharesOneLoadAndReportsMissingAddresses()
     {
         var texture = new ScriptableObject { name = "Logo" };
