@@ -91,20 +91,27 @@ public class JobTests
     }
 
 
+    // A pool under the group whose copies are labelled buttons of that group.
+    static PrefabPool ButtonPool(ToggleButtonGroup group)
+    {
+        var prefab = new GameObject("ButtonPrefab", typeof(RectTransform));
+        prefab.SetActive(false);
+        var template = prefab.AddComponent<ToggleButton>();
+        template.behavior = ToggleButton.Behavior.Button;
+        template.group = group;
+        new GameObject("Label", typeof(RectTransform), typeof(TMP_Text)).transform.SetParent(prefab.transform);
+        var pool = new GameObject("Pool", typeof(RectTransform)).AddComponent<PrefabPool>();
+        pool.transform.SetParent(group.transform);
+        pool.prefab = prefab;
+        return pool;
+    }
+
     AlertMenuController BuildAlert()
     {
         var view = Inactive<AlertMenuView>("Alert", out var go);
         go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
         view.buttonGroup = Group("Buttons", go.transform);
-        var prefab = new GameObject("ButtonPrefab", typeof(RectTransform));
-        prefab.SetActive(false);
-        var template = prefab.AddComponent<ToggleButton>();
-        template.behavior = ToggleButton.Behavior.Button;
-        template.group = view.buttonGroup;
-        new GameObject("Label", typeof(RectTransform), typeof(TMP_Text)).transform.SetParent(prefab.transform);
-        view.buttonPool = new GameObject("Pool", typeof(RectTransform)).AddComponent<PrefabPool>();
-        view.buttonPool.transform.SetParent(view.buttonGroup.transform);
-        view.buttonPool.prefab = prefab;
+        view.buttonPool = ButtonPool(view.buttonGroup);
         view.headerField = new GameObject("H").AddComponent<TMP_Text>();
         view.contentField = new GameObject("C").AddComponent<TMP_Text>();
         view.timerField = new GameObject("T").AddComponent<TMP_Text>();
@@ -232,16 +239,9 @@ public class JobTests
         dropdown.group = page.optionGroup;
         dropdown.label = dropdownGo.AddComponent<TMP_Text>();
         dropdown.choiceGroup = Group("Choices", go.transform);
-        dropdown.choicePool = new GameObject("Pool", typeof(RectTransform), typeof(VoLayoutGroup)).AddComponent<PrefabPool>();
-        dropdown.choicePool.transform.SetParent(dropdown.choiceGroup.transform);
-        var prefab = new GameObject("Choice", typeof(RectTransform));
-        prefab.SetActive(false);
-        ((RectTransform)prefab.transform).sizeDelta = new Vector2(100, 20);
-        var template = prefab.AddComponent<ToggleButton>();
-        template.behavior = ToggleButton.Behavior.Button;
-        template.group = dropdown.choiceGroup;
-        new GameObject("Label", typeof(RectTransform), typeof(TMP_Text)).transform.SetParent(prefab.transform);
-        dropdown.choicePool.prefab = prefab;
+        dropdown.choicePool = ButtonPool(dropdown.choiceGroup);
+        dropdown.choicePool.gameObject.AddComponent<VoLayoutGroup>();
+        ((RectTransform)dropdown.choicePool.prefab.transform).sizeDelta = new Vector2(100, 20);
         dropdownGo.SetActive(true);
         var settings = go.AddComponent<SettingsMenuController>();
         settings.view = view;
