@@ -346,6 +346,18 @@ public class JobTests
         Assert.Equal("10/10", label.label.text);
         Assert.True(record.didPushMax);
         Assert.True(record.didBecomeMax);
+
+        var counter = Inactive<ResourceLabelView>("Counter", out var counterGo);
+        counter.label = counterGo.AddComponent<TMP_Text>();
+        counter.format = "{value}";
+        counter.autoActivate = true;
+        counterGo.SetActive(true);
+        var coins = new Resource(0);
+        counter.SetResource(coins);
+        Assert.False(counterGo.activeSelf);
+        coins.Add(30);
+        Assert.True(counterGo.activeSelf);
+        Assert.Equal("30", counter.label.text);
     }
 
     [Fact]

@@ -115,9 +115,14 @@ using Color = UnityEngine.Color;
         void UpdateDisplay()
         {
             if (resource == null) return;
-            // Changes that arrive while the object is inactive are not recorded, so
-            // lastUpdatedValue keeps the older amount until OnEnable or SetResource reseeds it.
-            if (!gameObject.activeInHierarchy) return;
+            // Only an autoActivate label still listens while hidden. It shows the new amount at
+            // once, which turns it back on when the amount is above zero, and OnEnable then
+            // reseeds lastUpdatedValue.
+            if (!gameObject.activeInHierarchy)
+            {
+                if (autoActivate) ShowValue(resource.amount);
+                return;
+            }
 
             // A max change with no amount change leaves lastUpdatedValue equal to the amount, so
             // {max} and {remaining} are not redrawn here.
