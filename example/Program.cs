@@ -130,7 +130,7 @@ PlayerLoop.Run(30);
 Console.WriteLine($"Alert answered: {answer.Result}");
 alertGo.SetActive(false);
 
-// Settings pages: the graphics page's resolution dropdown, then cancel.
+// Settings pages: the graphics page's resolution dropdown, apply, then cancel out of the menu.
 var settingsView = Inactive<OpenCloseView>("Settings", out var settingsGo);
 var page = Inactive<GraphicsCategoryView>("Graphics", out var pageGo);
 pageGo.transform.SetParent(settingsGo.transform);
@@ -151,15 +151,23 @@ dropdownGo.SetActive(true);
 var settings = settingsGo.AddComponent<SettingsMenuController>();
 settings.view = settingsView;
 settings.categories = new SettingsCategoryView[] { page };
+var settingsActions = Group("Actions", settingsGo.transform);
+page.optionGroup.groupNavigation.selectOnDown = settingsActions;
+settingsActions.groupNavigation.selectOnUp = page.optionGroup;
+settings.applyButton = Button("Apply", settingsActions, 2);
+settings.cancelChangesButton = Button("CancelChanges", settingsActions, 1);
+settings.defaultSettingsButton = Button("DefaultSettings", settingsActions, 0);
 settingsGo.SetActive(true);
 var settingsDone = settings.Resolve();
 PlayerLoop.Run(30);
 Console.WriteLine($"Settings: page={settings.openCategory.categoryKey}, resolution={dropdown.label.text}");
 Key("enter");
 Key("enter");
+Key("enter");
+Console.WriteLine($"Picked: resolution={dropdown.label.text}, resolutionX={settings.settingsState.GetObject<SettingsState>("graphics").GetInt("resolutionX")}, screen={Screen.width}x{Screen.height}");
 Key("downArrow");
 Key("enter");
-Console.WriteLine($"Picked: resolution={dropdown.label.text}, resolutionX={settings.settingsState.GetObject<SettingsState>("graphics").GetInt("resolutionX")}");
+Console.WriteLine($"Applied: screen={Screen.width}x{Screen.height}, fullScreen={Screen.fullScreen}");
 Key("escape");
 PlayerLoop.Run(30);
 Console.WriteLine($"Settings closed: {settingsDone.IsCompleted}, open={settingsView.isOpen}");

@@ -1,7 +1,8 @@
 /*
- * Extends a settings category page with a resolution picker. SetState fills a dropdown from the
- * resolutions VoScreen reports and preselects the stored width and height. A dropdown choice
- * writes the picked size back into the category state and marks it dirty. The dropdown handler is
+ * Extends a settings category page with a resolution picker. Showing the settings fills a dropdown
+ * from the resolutions VoScreen reports and preselects the stored width and height. A dropdown
+ * choice writes the picked size back into the category state and marks it dirty, and applying sets
+ * the screen to it, full screen when the display mode option is on. The dropdown handler is
  * attached on enable and detached on disable, and the display-mode and resolution rows are shown
  * only where PlatformState allows resolution changes.
  */
@@ -58,11 +59,26 @@ namespace Galnefen
       resolutionDropdown.onChoice -= OnNewResolutionChoice;
     }
 
-    public override void SetState(SettingsState settingsState)
+    protected override void ShowCurrentSettings()
     {
-      base.SetState(settingsState);
+      base.ShowCurrentSettings();
       
       ShowCurrentResolution();
+    }
+
+    public override void ApplyChanges()
+    {
+      // The dropdown shows the stored size, or its fallback when the state holds none.
+      var (width, height) = availableResolutions[resolutionDropdown.choiceIndex];
+      categoryState.SetInt(resolutionWidthKey, width);
+      categoryState.SetInt(resolutionHeightKey, height);
+      base.ApplyChanges();
+
+      if(PlatformState.canChangeResolution)
+      {
+        Screen.SetResolution(width, height, categoryState.GetInt(displayModeKey) != 0);
+        onSetResolution?.Invoke(width, height);
+      }
     }
 
     void ShowCurrentResolution()

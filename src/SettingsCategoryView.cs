@@ -2,7 +2,8 @@
  * Shows one page of the settings menu. SetState uses categoryKey to pick this page's child
  * SettingsState out of the shared one and passes it to the page's standard option views. Opening
  * refreshes those options and registers the option group for focus, and closing undoes the
- * registration.
+ * registration. The menu's apply, cancel-changes and default-settings buttons call ApplyChanges,
+ * CancelChanges and ResetToDefaults on the open page.
  */
 using UnityEngine;
 
@@ -27,6 +28,8 @@ namespace Galnefen
     public SettingsState categoryState { get; private set; }
     public int focusGroupPriority { get; set; } = 0;
 
+    readonly SettingsState appliedState = new SettingsState();
+
     public virtual void SetState(SettingsState settingsState)
     {
       this.settingsState = settingsState;
@@ -40,8 +43,31 @@ namespace Galnefen
       else
       {
         categoryState = settingsState.GetObject<SettingsState>(categoryKey);
+        // Cancel changes goes back to these values until the next apply.
+        appliedState.CopyFrom(categoryState);
       }
       
+      ShowCurrentSettings();
+    }
+
+    public virtual void ApplyChanges()
+    {
+      appliedState.CopyFrom(categoryState);
+      categoryState.isDirty = false;
+    }
+
+    public void CancelChanges()
+    {
+      categoryState.CopyFrom(appliedState);
+      categoryState.isDirty = false;
+      ShowCurrentSettings();
+    }
+
+    public void ResetToDefaults()
+    {
+      // The defaults are what an empty state gives.
+      categoryState.CopyFrom(new SettingsState());
+      categoryState.isDirty = true;
       ShowCurrentSettings();
     }
 

@@ -91,11 +91,13 @@ public class JobTests
     }
 
 
-    // A pool under the group whose copies are labelled buttons of that group.
+    // A pool under the group whose copies are labelled buttons of that group. The template lies
+    // inside the group, so a copy of the whole menu gets its own.
     static PrefabPool ButtonPool(ToggleButtonGroup group)
     {
         var prefab = new GameObject("ButtonPrefab", typeof(RectTransform));
         prefab.SetActive(false);
+        prefab.transform.SetParent(group.transform);
         var template = prefab.AddComponent<ToggleButton>();
         template.behavior = ToggleButton.Behavior.Button;
         template.group = group;
@@ -167,8 +169,7 @@ public class JobTests
         Assert.Same(c, side.selectedToggle);
     }
 
-    [Fact]
-    public void PauseResolvesAsResumedOnTheMenuKeyAndRestoresTime()
+    static PauseMenuController BuildPause()
     {
         var view = Inactive<PauseMenuView>("Pause", out var go);
         go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
@@ -180,7 +181,13 @@ public class JobTests
         var pause = go.AddComponent<PauseMenuController>();
         pause.view = view;
         go.SetActive(true);
+        return pause;
+    }
 
+    [Fact]
+    public void PauseResolvesAsResumedOnTheMenuKeyAndRestoresTime()
+    {
+        var pause = BuildPause();
         var result = pause.ResolvePause();
         Assert.Equal(0f, Time.timeScale);
         PlayerLoop.Run(30);
@@ -217,10 +224,12 @@ public class JobTests
         Assert.Equal("Level1", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
-    [Fact]
-    public void SettingsResolutionPickWritesTheGraphicsStateAndCancelEndsTheMenu()
+    // The settings menu with one graphics page, whose options group leads down to the apply,
+    // cancel-changes and default-settings buttons.
+    static SettingsMenuController BuildSettings(Transform parent)
     {
         var view = Inactive<OpenCloseView>("Settings", out var go);
+        go.transform.SetParent(parent);
         go.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
         var page = Inactive<GraphicsCategoryView>("Graphics", out var pageGo);
         pageGo.GetComponent<Animator>().clipEvent = "Signal_OnAnimationComplete";
@@ -246,7 +255,38 @@ public class JobTests
         var settings = go.AddComponent<SettingsMenuController>();
         settings.view = view;
         settings.categories = new SettingsCategoryView[] { page };
+        var actions = Group("Actions", go.transform);
+        page.optionGroup.groupNavigation.selectOnDown = actions;
+        actions.groupNavigation.selectOnUp = page.optionGroup;
+        settings.applyButton = Button("Apply", actions, 2);
+        settings.cancelChangesButton = Button("Cancel", actions, 1);
+        settings.defaultSettingsButton = Button("Default", actions, 0);
         go.SetActive(true);
+        return settings;
+    }
+
+    // The toolbox, serving the alert menu from the catalog; other menus go under assets too.
+    GalnefenToolbox ToolboxWithAlert(out Transform assets)
+    {
+        assets = new GameObject("Assets").transform;
+        assets.gameObject.SetActive(false);
+        var alert = BuildAlert();
+        alert.transform.SetParent(assets);
+        Addressables.catalog["alert"] = alert.gameObject;
+        var toolbox = new GameObject("Toolbox").AddComponent<GalnefenToolbox>();
+        toolbox.alertMenu = new AssetReferenceAlertMenu("alert");
+        return toolbox;
+    }
+
+    [Fact]
+    public void SettingsApplyReachesTheScreenAndCancelAndDefaultsRestoreThePage()
+    {
+        ToolboxWithAlert(out _);
+        var settings = BuildSettings(null);
+        var page = (GraphicsCategoryView)settings.categories[0];
+        var dropdown = page.resolutionDropdown;
+        var raised = (0, 0);
+        page.onSetResolution = (width, height) => raised = (width, height);
 
         var done = settings.Resolve();
         PlayerLoop.Run(30);
@@ -254,15 +294,78 @@ public class JobTests
         Assert.Equal("2560 x 1440 (16:9)", dropdown.label.text);
         Tap("enter");
         Tap("enter");
-        Tap("downArrow");
         Tap("enter");
         var graphics = settings.settingsState.GetObject<SettingsState>("graphics");
-        Assert.Equal(1920, graphics.GetInt("resolutionX"));
+        Assert.Equal(1280, graphics.GetInt("resolutionX"));
         Assert.True(graphics.isDirty);
+        Tap("downArrow");
+        Tap("enter");
+        Assert.Equal((1280, 720, false), (Screen.width, Screen.height, Screen.fullScreen));
+        Assert.Equal((1280, 720), raised);
+        Assert.False(graphics.isDirty);
+
+        Tap("upArrow");
+        Tap("enter");
+        Tap("downArrow");
+        Tap("enter");
+        Assert.Equal(1920, graphics.GetInt("resolutionX"));
+        settings.cancelChangesButton.onConfirm();
+        Assert.Equal(1280, graphics.GetInt("resolutionX"));
+        Assert.Equal("1280 x 720 (16:9)", dropdown.label.text);
+        Assert.False(graphics.isDirty);
+
+        settings.defaultSettingsButton.onConfirm();
+        PlayerLoop.Run(30);
+        Tap("escape");
+        PlayerLoop.Run(30);
+        Assert.Equal(1280, graphics.GetInt("resolutionX"));
+        Assert.False(done.IsCompleted);
+        settings.defaultSettingsButton.onConfirm();
+        PlayerLoop.Run(30);
+        Tap("downArrow");
+        Tap("downArrow");
+        Tap("enter");
+        PlayerLoop.Run(30);
+        Assert.Equal(0, graphics.GetInt("resolutionX"));
+        Assert.Equal("2560 x 1440 (16:9)", dropdown.label.text);
+        Assert.False(done.IsCompleted);
+
         Tap("escape");
         PlayerLoop.Run(30);
         Assert.True(done.IsCompleted);
-        Assert.False(view.isOpen);
+        Assert.False(settings.view.isOpen);
+        Assert.Empty(errors);
+    }
+
+    [Fact]
+    public void SettingsFromThePauseMenuTakesFocusAndGivesItBack()
+    {
+        var toolbox = ToolboxWithAlert(out var assets);
+        var prefab = BuildSettings(assets);
+        prefab.categories[0].showApplyOptions = false;
+        Addressables.catalog["settings"] = prefab.gameObject;
+        toolbox.settingsMenu = new AssetReferenceSettingsMenu("settings");
+        var pause = BuildPause();
+        var buttons = pause.view.buttonGroup;
+        pause.ResolvePause();
+        PlayerLoop.Run(30);
+        Tap("downArrow");
+        Tap("downArrow");
+        Tap("enter");
+        PlayerLoop.Run(30);
+
+        var settings = toolbox.GetSettingsMenu().Result;
+        Assert.False(settings.applyButton.gameObject.activeSelf);
+        Tap("downArrow");
+        Assert.True(settings.categories[0].optionGroup.isFocused);
+        Assert.False(buttons.isFocused);
+        Tap("escape");
+        PlayerLoop.Run(30);
+        Assert.False(settings.view.isOpen);
+        Tap("downArrow");
+        Assert.True(buttons.isFocused);
+        Assert.True(PauseMenuController.isActive);
+        Assert.Empty(errors);
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 /*
  * A tree of settings: named ints and named child states. Asking for a child that is not there yet
- * adds an empty one, and isDirty marks changes the player has not applied.
+ * adds an empty one, and isDirty marks changes the player has not applied. CopyFrom takes another
+ * state's values, which is how a page keeps its applied values and goes back to them or to defaults.
  */
 using System.Collections.Generic;
 
@@ -31,6 +32,16 @@ namespace Galnefen
     public void SetInt(string key, int value)
     {
       values[key] = value;
+    }
+
+    public void CopyFrom(SettingsState other)
+    {
+      // Child states are shared, not copied; a category page holds only ints.
+      values.Clear();
+      foreach (var pair in other.values)
+      {
+        values[pair.Key] = pair.Value;
+      }
     }
   }
 }
