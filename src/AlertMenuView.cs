@@ -27,6 +27,7 @@ namespace Galnefen
 
 		ToggleButtonGroup savedGroup;
 		bool timerActive;
+		int timerId;
 
 		public async Task Show(string header, string content, params string[] options)
 		{
@@ -79,6 +80,7 @@ namespace Galnefen
 		public async void StartTimer(int seconds)
 		{
 			timerActive = true;
+			int id = ++timerId;
 			timerField.gameObject.SetActive(true);
 
 			// Counts down from seconds to 0 inclusive, one step per second, so 3 shows 3, 2, 1, 0
@@ -96,9 +98,9 @@ namespace Galnefen
 				{
 				}
 
-				// Checked after every wait so that OnCloseStart ends the countdown without raising
-				// expiry.
-				if (!timerActive)
+				// Checked after every wait so that OnCloseStart, or a newer timer, ends the
+				// countdown without raising expiry.
+				if (!timerActive || id != timerId)
 				{
 					return;
 				}

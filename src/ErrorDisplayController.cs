@@ -179,8 +179,8 @@ namespace Galnefen
 			{
 				// The newlines are escaped as %0A, so the body keeps its blank lines for the
 				// player to write in.
-				builder.Append(Uri.EscapeUriString("Please describe what you were doing when the crash occurred:\n\n\n\nDebug Output:\n"));
-				builder.Append(Uri.EscapeUriString(fullError));
+				builder.Append(Uri.EscapeDataString("Please describe what you were doing when the crash occurred:\n\n\n\nDebug Output:\n"));
+				builder.Append(Uri.EscapeDataString(fullError));
 			}
 			catch (Exception e)
 			{

@@ -142,9 +142,10 @@ namespace Galnefen
                         pendingStates.Add(ActionState.On);
                     }
                 }
-                else if (actionState == ActionState.Up)
+                else if (actionState == ActionState.Up && pendingStates.Count == 0)
                 {
-                    // Up is followed by Off on the next Update.
+                    // Up is followed by Off on the next Update, unless a new press is already
+                    // queued.
                     pendingStates.Add(ActionState.Off);
                 }
             }

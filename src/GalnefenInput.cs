@@ -366,7 +366,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x < 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x < 0;
             }
             else
             {
@@ -379,7 +379,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x > 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x > 0;
             }
             else
             {
@@ -392,7 +392,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y > 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y > 0;
             }
             else
             {
@@ -405,7 +405,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y < 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionDown(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y < 0;
             }
             else
             {
@@ -423,7 +423,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x < 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x < 0;
             }
             else
             {
@@ -436,7 +436,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x > 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).x > 0;
             }
             else
             {
@@ -449,7 +449,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y > 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y > 0;
             }
             else
             {
@@ -462,7 +462,7 @@ namespace Galnefen
             var nav = GetNavigation(schemeName);
             if (nav.isAxisNavigation)
             {
-                return IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y < 0;
+                return !string.IsNullOrEmpty(nav.navigateAxis) && IsActionRepeating(nav.navigateAxis, ignoreDisabled) && GetActionVector(nav.navigateAxis).y < 0;
             }
             else
             {
@@ -575,7 +575,7 @@ namespace Galnefen
                     {
                         Debug.LogError($"GalnefenInput: No action named '{actionId}' from navigation scheme '{navSchemeName}' to process.");
                     }
-                    StartProcessingAction(actionObj);
+                    else StartProcessingAction(actionObj);
                 }
             }
         }
@@ -1228,7 +1228,7 @@ namespace Galnefen
 
         // Subtracts the world point of the screen origin at the same depth, turning a screen-space
         // offset into a world-space offset one unit from the camera.
-        return WorldPos(pos) - cam.ScreenToWorldPoint(Vector3.forward);
+        return WorldPos(pos, cam) - cam.ScreenToWorldPoint(Vector3.forward);
     }
 
     /// <summary>

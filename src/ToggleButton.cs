@@ -124,10 +124,10 @@ namespace Galnefen
             set
             {
                 // The value is always stored, but the layer weights are applied only while the
-                // control is active and enabled. Otherwise OnEnable applies them later.
+                // control is active, enabled and animated. Otherwise OnEnable applies them later.
                 _isUsable = value;
 
-                if (isActiveAndEnabled)
+                if (isActiveAndEnabled && useAnimator)
                 {
                     UpdateLayerWeights();
                 }
@@ -159,15 +159,17 @@ namespace Galnefen
                     {
                         Debug.LogError(name + " is set to use an animator, but none is present!", this);
                     }
+                    else
+                    {
+                        defaultLayerIndex = animator.GetLayerIndex(DEFAULT_LAYER_NAME);
+                        cannotUseLayerIndex = animator.GetLayerIndex(CANNOT_USE_LAYER_NAME);
 
-                    defaultLayerIndex = animator.GetLayerIndex(DEFAULT_LAYER_NAME);
-                    cannotUseLayerIndex = animator.GetLayerIndex(CANNOT_USE_LAYER_NAME);
+                        UpdateLayerWeights();
 
-                    UpdateLayerWeights();
-
-                    // The listener was absent while the control was disabled, so the bool is
-                    // brought in line with the current isOn here.
-                    animator.SetBool(animatorBool, isOn);
+                        // The listener was absent while the control was disabled, so the bool is
+                        // brought in line with the current isOn here.
+                        animator.SetBool(animatorBool, isOn);
+                    }
                 }
 
                 if (toggleButtonGroup != null)

@@ -71,8 +71,8 @@ namespace Galnefen
         /// </summary>
         public string navScheme = "Default";
         /// <summary>
-        /// Read by GetNextToggleIndex. When true, stepping past either end continues from the other
-        /// end; when false, the selection stays where it is. In Horizontal and Vertical mode, a
+        /// Read by GetNextToggleIndex. When true, a press past either end continues from the other
+        /// end, while a held repeat stops there; when false, the selection stays where it is. In Horizontal and Vertical mode, a
         /// neighbouring group set in groupNavigation takes the move before wrapping is considered.
         /// </summary>
         public bool wrapSelection = true;
@@ -1084,7 +1084,7 @@ namespace Galnefen
         /// Steps from selectedIndex by dir, skipping toggles that are inactive or non-interactable,
         /// and returns the first valid index. Example with five toggles, index 3, dir 1 and toggle
         /// 4 inactive: 4 is skipped, 5 wraps to 0, and 0 is returned if valid. With wrapSelection
-        /// off, the call returns 3 and the selection stays. If the walk comes all the way round,
+        /// or allowWrap off, the call returns 3 and the selection stays. If the walk comes all the way round,
         /// the original index is returned when it is still valid.
         /// </summary>
         private int GetNextToggleIndex(int dir, bool allowWrap = true)
@@ -1108,7 +1108,7 @@ namespace Galnefen
                 
                 if (dir < 0 && nextIndex < 0)
                 {
-                    if (wrapSelection)
+                    if (wrapSelection && allowWrap)
                     {
                         nextIndex = sortedToggles.Count - 1;
                     }
@@ -1121,7 +1121,7 @@ namespace Galnefen
                 }
                 else if (dir > 0 && nextIndex >= sortedToggles.Count)
                 {
-                    if (wrapSelection)
+                    if (wrapSelection && allowWrap)
                     {
                         nextIndex = 0;
                     }

@@ -132,6 +132,15 @@ public class JobTests
         PlayerLoop.Run(200);
         Assert.True(answer.IsCompleted);
         Assert.False(answer.Result);
+
+        // A prompt answered within its first second leaves no countdown behind to expire the next.
+        alert.PromptConfirmTimer("Keep?", "Keep these settings?", 1);
+        PlayerLoop.Run(20);
+        Tap("escape");
+        PlayerLoop.Run(10);
+        var next = alert.PromptConfirmTimer("Keep?", "Keep these settings?", 3);
+        PlayerLoop.Run(120);
+        Assert.False(next.IsCompleted);
     }
 
     [Fact]
@@ -159,6 +168,8 @@ public class JobTests
         var c = Button("C", side, 30);
         top.groupNavigation.selectOnRight = side;
         top.autoFocus = true;
+        // Only looks change when a color-tinted button is marked unusable.
+        b.isUsable = false;
         PlayerLoop.Run(5);
         Tap("downArrow");
         Assert.Same(b, top.selectedToggle);
@@ -406,8 +417,20 @@ public class JobTests
             PlayerLoop.Step();
             if (input.IsDownButtonRepeating()) repeats++;
         }
+        // Released and pressed again before the next frame: the button is held once more.
+        InputSystem.Release(keyboard["downArrow"]);
+        InputSystem.Press(keyboard["downArrow"]);
+        PlayerLoop.Run(8);
+        Assert.True(input.IsActionOn("Navigate"));
         InputSystem.Release(keyboard["downArrow"]);
         Assert.InRange(repeats, 3, 119);
+        Assert.False(input.IsLeftButtonDown("Unknown"));
+        Assert.False(input.IsUpButtonRepeating("Unknown"));
+
+        var main = new GameObject("Main").AddComponent<Camera>();
+        var other = new GameObject("Other").AddComponent<Camera>();
+        other.transform.position = new Vector3(10, 0, 0);
+        Assert.Equal(GalnefenInput.WorldScale(new Vector3(100, 0, 0), main), GalnefenInput.WorldScale(new Vector3(100, 0, 0), other));
 
         input.AddDisableRequest();
         InputSystem.Press(keyboard["enter"]);
@@ -434,6 +457,12 @@ public class JobTests
         Assert.Equal(0, assets.Unload(AssetGroup.Menu));
         Assert.Equal(1, assets.Unload(AssetGroup.Level));
         Assert.False(assets.IsLoaded("logo"));
+
+        // A reference already loaded elsewhere cannot start a load, and leaves no entry behind.
+        var held = new AssetReference("logo");
+        held.LoadAssetAsync<ScriptableObject>();
+        Assert.IsType<AssetManager.AssetLoadException>(Record.Exception(() => { assets.Load<ScriptableObject>(held); }));
+        Assert.False(assets.IsLoaded(held));
     }
 
     [Fact]
@@ -449,6 +478,8 @@ public class JobTests
         Assert.Equal("10/10", label.label.text);
         Assert.True(record.didPushMax);
         Assert.True(record.didBecomeMax);
+        resource.max = 12;
+        Assert.Equal("10/12", label.label.text);
 
         var counter = Inactive<ResourceLabelView>("Counter", out var counterGo);
         counter.label = counterGo.AddComponent<TMP_Text>();
@@ -461,6 +492,22 @@ public class JobTests
         coins.Add(30);
         Assert.True(counterGo.activeSelf);
         Assert.Equal("30", counter.label.text);
+        Object.Destroy(counterGo);
+        PlayerLoop.Step();
+        coins.Add(5);
+        Assert.Equal("30", counter.label.text);
+
+        // A bar bound while disabled listens once it is enabled, and not after it is disabled.
+        var bar = Inactive<ResourceBarView>("Bar", out var barGo);
+        bar.percentBar = new GameObject("Fill", typeof(RectTransform)).GetComponent<RectTransform>();
+        bar.gainAnimation = new ResourceBarView.ChangeAnimation { colorCurve = new Gradient() };
+        bar.colorTargets = new UnityEngine.UI.Image[0];
+        var health = new Resource(5, 10);
+        bar.SetResource(health);
+        barGo.SetActive(true);
+        barGo.SetActive(false);
+        health.Add(5);
+        Assert.Equal(0.5f, bar.percent);
     }
 
     [Fact]
@@ -496,13 +543,15 @@ public class JobTests
         var toolbox = new GameObject("Toolbox").AddComponent<GalnefenToolbox>();
         toolbox.errorMenu = new AssetReferenceErrorMenu("error");
 
-        Debug.LogException(new System.InvalidOperationException("boom"));
+        Debug.LogException(new System.InvalidOperationException("boom & #1"));
         PlayerLoop.Run(5);
         var shown = Object.FindObjectOfType<ErrorDisplayView>();
         Assert.Equal(0f, Time.timeScale);
         Assert.Equal("Landscape", shown.name.Replace("(Clone)", ""));
         Assert.Contains("boom", shown.stackField.text);
         Assert.Contains("---STACK TRACE---", shown.stackField.text);
+        shown.emailButton.onConfirm();
+        Assert.Contains("boom%20%26%20%231", Application.lastOpenedURL);
     }
 
     static ErrorDisplayView ErrorView(GameObject parent, string name)

@@ -197,8 +197,17 @@ using Color = UnityEngine.Color;
                 // finds it and shares the pending task instead of starting a second load.
                 assets.Add(runtimeKey, assetData);
 
-                // Initialize the asset load task.
-                assetData.loadAssetTask = LoadAssetUsingAddressables(assetData);
+                // Initialize the asset load task. A load that fails to start takes its entry
+                // with it, so a later request finds no entry without a task.
+                try
+                {
+                    assetData.loadAssetTask = LoadAssetUsingAddressables(assetData);
+                }
+                catch
+                {
+                    assets.Remove(runtimeKey);
+                    throw;
+                }
             }
             return assetData;
         }

@@ -142,7 +142,8 @@ using Color = UnityEngine.Color;
                 Debug.LogError("ResourceBarView can only display resources with max values!", this);
             if (this.resource != null) StopListening();
             this.resource = resource;
-            StartListening();
+            // A disabled view starts listening in OnEnable.
+            if (isActiveAndEnabled) StartListening();
             UpdateInstant();
             label?.SetResource(resource);
         }

@@ -71,8 +71,8 @@ using Color = UnityEngine.Color;
         private void OnEnable()
         {
             // With autoActivate, ShowValue deactivates this GameObject when the value reaches
-            // zero, so subscribing is not tied to enable state and is left to SetResource and
-            // ClearResource.
+            // zero, so subscribing is not tied to enable state and is left to SetResource,
+            // ClearResource and OnDestroy.
             if (!autoActivate)
                 StartListening();
             if (resource != null)
@@ -86,6 +86,12 @@ using Color = UnityEngine.Color;
         {
             if (!autoActivate)
                 StopListening();
+        }
+
+        private void OnDestroy()
+        {
+            // An autoActivate label still listens while hidden, so it stops here.
+            StopListening();
         }
 
         void StartListening()
@@ -125,7 +131,8 @@ using Color = UnityEngine.Color;
             }
 
             // A max change with no amount change leaves lastUpdatedValue equal to the amount, so
-            // {max} and {remaining} are not redrawn here.
+            // the text is redrawn at once for the new {max} and {remaining}, unless a count is
+            // running, whose next step draws them.
             if (lastUpdatedValue != resource.amount)
             {
                 switch (animationType)
@@ -136,6 +143,7 @@ using Color = UnityEngine.Color;
                 }
                 lastUpdatedValue = resource.amount;
             }
+            else if (!isAnimating) ShowValue(resource.amount);
         }
 
         void ShowValue(int value)
@@ -219,7 +227,8 @@ using Color = UnityEngine.Color;
             // Seeding lastUpdatedValue keeps the first change event from counting up from a stale
             // value.
             lastUpdatedValue = resource.amount;
-            StartListening();
+            // A disabled label without autoActivate starts listening in OnEnable.
+            if (autoActivate || isActiveAndEnabled) StartListening();
         }
 
         public override void ClearResource()
