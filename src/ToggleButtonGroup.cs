@@ -72,8 +72,9 @@ namespace Galnefen
         public string navScheme = "Default";
         /// <summary>
         /// Read by GetNextToggleIndex. When true, a press past either end continues from the other
-        /// end, while a held repeat stops there; when false, the selection stays where it is. In Horizontal and Vertical mode, a
-        /// neighbouring group set in groupNavigation takes the move before wrapping is considered.
+        /// end, while a held repeat stops there; when false, the selection stays where it is. In
+        /// Horizontal and Vertical mode, a neighbouring group set in groupNavigation takes the move
+        /// before wrapping is considered.
         /// </summary>
         public bool wrapSelection = true;
         /// <summary>
@@ -1084,8 +1085,8 @@ namespace Galnefen
         /// Steps from selectedIndex by dir, skipping toggles that are inactive or non-interactable,
         /// and returns the first valid index. Example with five toggles, index 3, dir 1 and toggle
         /// 4 inactive: 4 is skipped, 5 wraps to 0, and 0 is returned if valid. With wrapSelection
-        /// or allowWrap off, the call returns 3 and the selection stays. If the walk comes all the way round,
-        /// the original index is returned when it is still valid.
+        /// or allowWrap off, the call returns 3 and the selection stays. If the walk comes all the
+        /// way round, the original index is returned when it is still valid.
         /// </summary>
         private int GetNextToggleIndex(int dir, bool allowWrap = true)
         {
