@@ -96,18 +96,16 @@ namespace Galnefen.AssetManagement
 			// async void gives the caller nothing to await, so the callback is the only sign the
 			// load finished; a failing load raises its exception on the captured synchronization
 			// context instead of returning it to the caller.
-			var onReturn = callback;
 			var asset = await Load<AssetType>(address, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
 		public async void Load<AssetType>(AssetReference reference, AssetGroup group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Load<AssetType>(reference, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
@@ -137,18 +135,16 @@ namespace Galnefen.AssetManagement
 		{
 			// The asset is added only after its load completes, so the collection fills in
 			// completion order.
-			var assetCollection = collection;
 			var asset = await Load<AssetType>(address, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
 		public async void LoadInto<AssetType>(AssetReference reference, AssetGroup group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Load<AssetType>(reference, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
@@ -195,8 +191,7 @@ namespace Galnefen.AssetManagement
 			// data to the base class's InstantiateAsset, which yields the AssetType result. The
 			// group tracks the loaded asset's key, not the instance.
 			var loadAsset = LoadGroupedAsset<GameObject, AssetGroup>(new AssetReference(address), address, group, groupedAssets, assetTypeHint);
-			var instantiatedInstance = InstantiateAsset<AssetType>(loadAsset);
-			return instantiatedInstance;
+			return InstantiateAsset<AssetType>(loadAsset);
 		}
 
 
@@ -204,8 +199,7 @@ namespace Galnefen.AssetManagement
 			where AssetType : Object
 		{
 			var loadAsset = LoadGroupedAsset<GameObject, AssetGroup>(reference, null, group, groupedAssets, assetTypeHint);
-			var instantiatedInstance = InstantiateAsset<AssetType>(loadAsset);
-			return instantiatedInstance;
+			return InstantiateAsset<AssetType>(loadAsset);
 		}
 
 
@@ -229,18 +223,16 @@ namespace Galnefen.AssetManagement
 		public async void Instantiate<AssetType>(string address, AssetGroup group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Instantiate<AssetType>(address, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
 		public async void Instantiate<AssetType>(AssetReferenceGameObject reference, AssetGroup group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Instantiate<AssetType>(reference, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
@@ -264,18 +256,16 @@ namespace Galnefen.AssetManagement
 		public async void InstantiateInto<AssetType>(string address, AssetGroup group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Instantiate<AssetType>(address, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
 		public async void InstantiateInto<AssetType>(AssetReferenceGameObject reference, AssetGroup group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Instantiate<AssetType>(reference, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
@@ -337,10 +327,10 @@ namespace Galnefen.AssetManagement
 		protected override AssetData<AssetType> LoadAsset<AssetType>(AssetReference reference, string address, string assetTypeHint = null)
 		{
 			// RuntimeKey must be a string here; otherwise the cast throws InvalidCastException.
-			var asset = (string)reference.RuntimeKey;
+			var runtimeKey = (string)reference.RuntimeKey;
 
-			if (!ungroupedAssets.Contains(asset))
-				ungroupedAssets.Add(asset);
+			if (!ungroupedAssets.Contains(runtimeKey))
+				ungroupedAssets.Add(runtimeKey);
 
 			return ActuallyLoadAsset<AssetType>(reference, address, assetTypeHint);
 		}
@@ -364,13 +354,13 @@ namespace Galnefen.AssetManagement
 		/// </summary>
 		protected override bool UnloadAsset(AssetReference reference)
 		{
-			var asset = (string)reference.RuntimeKey;
+			var runtimeKey = (string)reference.RuntimeKey;
 
-			if (ungroupedAssets.Contains(asset))
+			if (ungroupedAssets.Contains(runtimeKey))
 			{
 				// Removed before the in-use check, because otherwise the asset's own ungrouped
 				// entry would always count as a use.
-				ungroupedAssets.Remove(asset);
+				ungroupedAssets.Remove(runtimeKey);
 
 				// Returns true only when the base unloader reports success.
 				if (!IsAssetInUseAnywhere(reference) && ActuallyUnloadAsset(reference))
@@ -395,9 +385,9 @@ namespace Galnefen.AssetManagement
 		/// </summary>
 		protected virtual bool IsAssetInUseAnywhere(AssetReference reference)
 		{
-			var asset = (string)reference.RuntimeKey;
+			var runtimeKey = (string)reference.RuntimeKey;
 
-			return ungroupedAssets.Contains((string)reference.RuntimeKey) || (groupedAssets.ContainsKey(asset) && groupedAssets[asset].groups.Count > 0);
+			return ungroupedAssets.Contains(runtimeKey) || (groupedAssets.ContainsKey(runtimeKey) && groupedAssets[runtimeKey].groups.Count > 0);
 		}
 		#endregion -Override Methods-
 
@@ -411,13 +401,13 @@ namespace Galnefen.AssetManagement
 		protected AssetData<AssetType> LoadGroupedAsset<AssetType, GroupEnum>(AssetReference reference, string address, GroupEnum group, Dictionary<string, GroupedAssetData<GroupEnum>> assets, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var asset = (string)reference.RuntimeKey;
+			var runtimeKey = (string)reference.RuntimeKey;
 
-			if (!assets.ContainsKey(asset))
-				assets.Add(asset, new GroupedAssetData<GroupEnum> { reference = reference, groups = new HashSet<GroupEnum>() });
+			if (!assets.ContainsKey(runtimeKey))
+				assets.Add(runtimeKey, new GroupedAssetData<GroupEnum> { reference = reference, groups = new HashSet<GroupEnum>() });
 
-			if (!assets[asset].groups.Contains(group))
-				assets[asset].groups.Add(group);
+			if (!assets[runtimeKey].groups.Contains(group))
+				assets[runtimeKey].groups.Add(group);
 
 			return ActuallyLoadAsset<AssetType>(reference, address, assetTypeHint);
 		}
@@ -566,18 +556,16 @@ namespace Galnefen.AssetManagement
 		public async void Load<AssetType>(string address, GameSpecificGroupEnum group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Load<AssetType>(address, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
 		public async void Load<AssetType>(AssetReference reference, GameSpecificGroupEnum group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Load<AssetType>(reference, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
@@ -601,18 +589,16 @@ namespace Galnefen.AssetManagement
 		public async void LoadInto<AssetType>(string address, GameSpecificGroupEnum group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Load<AssetType>(address, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
 		public async void LoadInto<AssetType>(AssetReference reference, GameSpecificGroupEnum group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Load<AssetType>(reference, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
@@ -653,8 +639,7 @@ namespace Galnefen.AssetManagement
 			where AssetType : Object
 		{
 			var loadAsset = LoadGroupedAsset<GameObject, GameSpecificGroupEnum>(new AssetReference(address), address, group, gameSpecificGroupedAssets, assetTypeHint);
-			var instantiatedInstance = InstantiateAsset<AssetType>(loadAsset);
-			return instantiatedInstance;
+			return InstantiateAsset<AssetType>(loadAsset);
 		}
 
 
@@ -662,8 +647,7 @@ namespace Galnefen.AssetManagement
 			where AssetType : Object
 		{
 			var loadAsset = LoadGroupedAsset<GameObject, GameSpecificGroupEnum>(reference, null, group, gameSpecificGroupedAssets, assetTypeHint);
-			var instantiatedInstance = InstantiateAsset<AssetType>(loadAsset);
-			return instantiatedInstance;
+			return InstantiateAsset<AssetType>(loadAsset);
 		}
 
 
@@ -686,18 +670,16 @@ namespace Galnefen.AssetManagement
 		public async void Instantiate<AssetType>(string address, GameSpecificGroupEnum group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Instantiate<AssetType>(address, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
 		public async void Instantiate<AssetType>(AssetReferenceGameObject reference, GameSpecificGroupEnum group, LoadCallback<AssetType> callback, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var onReturn = callback;
 			var asset = await Instantiate<AssetType>(reference, group, assetTypeHint);
-			onReturn(asset);
+			callback(asset);
 		}
 
 
@@ -721,18 +703,16 @@ namespace Galnefen.AssetManagement
 		public async void InstantiateInto<AssetType>(string address, GameSpecificGroupEnum group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Instantiate<AssetType>(address, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
 		public async void InstantiateInto<AssetType>(AssetReferenceGameObject reference, GameSpecificGroupEnum group, ICollection<AssetType> collection, string assetTypeHint = null)
 			where AssetType : Object
 		{
-			var assetCollection = collection;
 			var asset = await Instantiate<AssetType>(reference, group, assetTypeHint);
-			assetCollection.Add(asset);
+			collection.Add(asset);
 		}
 
 
@@ -796,9 +776,9 @@ namespace Galnefen.AssetManagement
 		/// </summary>
 		protected override bool IsAssetInUseAnywhere(AssetReference reference)
 		{
-			var asset = (string)reference.RuntimeKey;
+			var runtimeKey = (string)reference.RuntimeKey;
 
-			return base.IsAssetInUseAnywhere(reference) || (gameSpecificGroupedAssets.ContainsKey(asset) && gameSpecificGroupedAssets[asset].groups.Count > 0);
+			return base.IsAssetInUseAnywhere(reference) || (gameSpecificGroupedAssets.ContainsKey(runtimeKey) && gameSpecificGroupedAssets[runtimeKey].groups.Count > 0);
 		}
 		#endregion -Override Methods-
 	}
