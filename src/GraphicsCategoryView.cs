@@ -30,7 +30,7 @@ namespace Galnefen
     /// Holds width and height pairs in the same order as the dropdown labels, so a dropdown index
     /// maps straight back to a size; the list is rebuilt on each SetState.
     /// </summary>
-    private List<(int, int)> availableResolutions;
+    private List<(int width, int height)> availableResolutions;
     
     protected override void OnEnable()
     {
@@ -102,7 +102,7 @@ namespace Galnefen
         return GCD(l, k % l);
       }
       
-      availableResolutions = new List<(int, int)>();
+      availableResolutions = new List<(int width, int height)>();
 
       var goalWidth = categoryState.GetInt(resolutionWidthKey);
       var goalHeight = categoryState.GetInt(resolutionHeightKey);
@@ -136,8 +136,8 @@ namespace Galnefen
     {
       var newResolution = availableResolutions[index];
 
-      categoryState.SetInt(resolutionWidthKey, newResolution.Item1);
-      categoryState.SetInt(resolutionHeightKey, newResolution.Item2);
+      categoryState.SetInt(resolutionWidthKey, newResolution.width);
+      categoryState.SetInt(resolutionHeightKey, newResolution.height);
       categoryState.isDirty = true;
     }
   }
