@@ -11,7 +11,7 @@ using UnityEngine.InputSystem;
 
 namespace Galnefen
 {
-    public partial class GalnefenInput // .ActionWatcher
+    public partial class GalnefenInput
     {
         /// <summary>
         /// A qualifying stroke: its direction, its length in pixels and its starting screen

@@ -230,8 +230,7 @@ namespace Galnefen
         /// </summary>
         public InputAction GetAction(InputActionReference actionRef)
         {
-            var action = actionRef.action;
-            return action;
+            return actionRef.action;
         }
         
         public bool IsActionTriggered(InputActionReference actionRef)
