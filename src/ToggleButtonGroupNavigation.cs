@@ -6,8 +6,6 @@ using System;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using UnityInput = UnityEngine.Input;
-using NsUnityAction = UnityEngine.Events.UnityAction;
 
 namespace Galnefen
 {

@@ -116,11 +116,6 @@ namespace UnityEngine
         public static string systemCopyBuffer { get; set; }
     }
 
-    /// <summary>Placeholder: src/ names this type in a using alias and calls nothing on it.</summary>
-    public static class Input
-    {
-    }
-
     [AttributeUsage(AttributeTargets.Field)]
     public class SerializeField : Attribute
     {
