@@ -28,7 +28,7 @@ namespace Galnefen
 
     /// <summary>
     /// Holds width and height pairs in the same order as the dropdown labels, so a dropdown index
-    /// maps straight back to a size; the list is rebuilt on each SetState.
+    /// maps straight back to a size; the list is rebuilt each time the settings are shown.
     /// </summary>
     private List<(int width, int height)> availableResolutions;
     
